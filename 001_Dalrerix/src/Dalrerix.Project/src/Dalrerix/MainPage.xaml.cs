@@ -1,0 +1,9 @@
+namespace Dalrerix.Maui;
+
+public partial class MainPage : ContentPage
+{
+    public MainPage()
+    {
+        InitializeComponent();
+    }
+}

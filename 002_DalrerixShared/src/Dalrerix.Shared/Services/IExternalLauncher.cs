@@ -1,0 +1,6 @@
+namespace Dalrerix.Shared.Services;
+
+public interface IExternalLauncher
+{
+    Task OpenAsync(Uri uri);
+}

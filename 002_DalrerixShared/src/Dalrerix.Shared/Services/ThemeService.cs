@@ -1,0 +1,8 @@
+namespace Dalrerix.Shared.Services;
+
+public enum ThemeMode
+{
+    System,
+    Light,
+    Dark,
+}
