@@ -29,6 +29,10 @@ public sealed class SetupInput
     public decimal? Production { get; set; }
 
     public bool HasCosts => (PvSystemCost ?? 0) > 0 || (BatteryCost ?? 0) > 0 || (Subsidy ?? 0) > 0;
+
+    public bool HasReading => GridImport.HasValue || GridExport.HasValue || Production.HasValue;
+
+    public bool HasTariff => ElectricityPrice.HasValue || FeedInTariff.HasValue;
 }
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Dalrerix.Core.Auth;
 
 namespace Dalrerix.Core.Accounts;
 

@@ -86,17 +86,17 @@ public static class MonthlyStatistics
         var rateMonths = months.Where(m => m.Totals.Days >= MinDaysForRateRecord).ToList();
 
         return new PvRecords(
-            MostProductiveMonth: months.MaxBy(m => m.Totals.Production),
-            HighestMonthlyBenefit: months.MaxBy(m => m.Totals.Benefit),
-            HighestMonthlyAutarky: rateMonths.Where(m => m.Totals.Autarky != null)
+            BestProductionMonth: months.MaxBy(m => m.Totals.Production),
+            BestBenefitMonth: months.MaxBy(m => m.Totals.Benefit),
+            BestAutarkyMonth: rateMonths.Where(m => m.Totals.Autarky != null)
                 .MaxBy(m => m.Totals.Autarky),
-            HighestMonthlySelfConsumptionRate: rateMonths
+            BestSelfConsumptionRateMonth: rateMonths
                 .Where(m => m.Totals.SelfConsumptionRate != null)
                 .MaxBy(m => m.Totals.SelfConsumptionRate),
-            HighestProductionPerDay: periods
+            BestProductionPerDay: periods
                 .Where(p => p.Days >= MinDaysForPeriodRecord)
                 .MaxBy(p => p.ProductionPerDay),
-            MostProductiveYear: years.Where(y => y.Totals.IsComplete)
+            BestYear: years.Where(y => y.Totals.IsComplete)
                 .MaxBy(y => y.Totals.Production));
     }
 

@@ -3,10 +3,19 @@ namespace Dalrerix.Core.Models;
 /// <summary>Abteilung einer Investition, mit der das investierte Kapital aufgeschlüsselt wird.</summary>
 public enum InvestmentCategory
 {
+    /// <summary>Anything else that is part of what the PV system costs.</summary>
     Other,
+
+    /// <summary>Solar panels and the installation itself.</summary>
     PvSystem,
+
+    /// <summary>Battery storage.</summary>
     Battery,
+
+    /// <summary>Energy manager.</summary>
     EnergyManager,
+
+    /// <summary>Installation grant or subsidy.</summary>
     Subsidy
 }
 

@@ -1,10 +1,18 @@
 namespace Dalrerix.Core.Models;
 
+/// <summary>How a meter reading entered the system.</summary>
 public enum ReadingSource
 {
+    /// <summary>Typed in by a resident.</summary>
     Manual,
-    Imported,
-    Calculated
+
+    /// <summary>Loaded from a meter data file.</summary>
+    Import,
+
+    Calculated,
+
+    /// <summary>Read off a photographed meter face.</summary>
+    PhotoOcr
 }
 
 /// <summary>
