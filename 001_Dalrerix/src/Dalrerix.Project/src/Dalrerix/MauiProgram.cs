@@ -143,7 +143,7 @@ public static class MauiProgram
                 : device.Platform == DevicePlatform.iOS ? "iOS"
                 : device.Platform == DevicePlatform.MacCatalyst ? "macOS"
                 : device.Platform.ToString(),
-            Version: $"{environment.Version.Version.ToString(3)}+{environment.Version.Build}",
+            AppVersion: $"{environment.Version.Version.ToString(3)}+{environment.Version.Build}",
             OsVersion: device.VersionString,
             Device: $"{device.Manufacturer} {device.Model}".Trim());
     }
@@ -152,5 +152,5 @@ public static class MauiProgram
     private static AppPlatform CurrentPlatform() =>
         DeviceInfo.Platform == DevicePlatform.Android ? AppPlatform.Android
             : DeviceInfo.Platform == DevicePlatform.WinUI ? AppPlatform.Windows
-            : AppPlatform.FileOnly;
+            : AppPlatform.Other;
 }
