@@ -17,7 +17,7 @@ public partial class AppearanceSettings : IDisposable
 
     protected override void OnInitialized()
     {
-        _isApp = App.Platform is not AppPlatform.Browser;
+        _isApp = App.Platform is not AppPlatform.Web;
 
         Theme.Changed += OnThemeChanged;
     }

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 using Dalrerix.Core.Calculation;
 using Dalrerix.Core.Models;
 using Dalrerix.Core.Services;

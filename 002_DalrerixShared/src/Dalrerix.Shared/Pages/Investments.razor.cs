@@ -11,7 +11,7 @@ namespace Dalrerix.Shared.Pages;
 public partial class Investments : ComponentBase
 {
     private static readonly List<CategoryOption> Categories =
-        [.. Enum.GetValues<InvestmentCategory>().Select(c => new CategoryOption(c.DisplayName(), c))];
+        [.. Enum.GetValues<InvestmentCategory>().Select(c => new CategoryOption(c.DisplayName, c))];
 
     [Inject] private NotificationService Notify { get; set; } = default!;
     [Inject] private InvestmentService InvestmentData { get; set; } = default!;
@@ -29,7 +29,7 @@ public partial class Investments : ComponentBase
     {
         _isNew = item is null;
         _edit = item is null
-            ? new Investment { Date = DateTime.Today, Category = InvestmentCategory.Sonstiges }
+            ? new Investment { Date = DateTime.Today, Category = InvestmentCategory.Other }
             : new Investment
             {
                 Id = item.Id,
@@ -58,7 +58,7 @@ public partial class Investments : ComponentBase
     {
         _dialogVisible = false;
         if (!await _confirm!.AskAsync("Position löschen?",
-                $"„{item.Name}“ ({Format.Euro(item.Amount)}) wird gelöscht.", confirmLabel: "Löschen"))
+                $"„{item.Name}“ ({Format.Euro(item.Amount)}) wird gelöscht.", confirmText: "Löschen"))
             return;
         await InvestmentData.DeleteAsync(item.Id);
         _items = await InvestmentData.GetAllAsync();

@@ -1,8 +1,0 @@
-namespace Dalrerix.Shared.Services;
-
-public enum ThemeMode
-{
-    System,
-    Light,
-    Dark,
-}
