@@ -67,6 +67,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
         // woanders ist: Die Grenze ist komponentengebunden, Seitenwechsel allein
         // leeren sie nicht.
         _errorBoundary?.Recover();
+        if (_errors is not null) _errors.Page = CurrentPage();
     }
 
     private string CurrentPage() =>
