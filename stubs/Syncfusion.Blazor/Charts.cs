@@ -6,21 +6,19 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.AspNetCore.Components.Web;
 
 namespace Syncfusion.Blazor.Charts;
 
 /// <summary>
 /// Draws each ChartSeries from its DataSource (XName, YName) as SVG on a category, date or number x axis and
 /// on the primary or a named (ChartAxes) y axis: columns side by side or stacked, lines, spline and step lines
-/// as polylines, areas and stacked areas as polygons. The legend lists the series; a click hides or shows one.
+/// as polylines, areas and stacked areas as polygons. The legend lists the series.
 /// With the tooltip enabled, hovering a point shows all series values there.
 /// </summary>
 public class SfChart : SfContainer
 {
     /// <summary>Width of the plot in drawing units, and the plot width in pixels assumed when labels are thinned out.</summary>
     private const double PW = 1000, NominalWidth = 500;
-    private readonly HashSet<string?> _hidden = [];
 
     [Parameter] public Theme Theme { get; set; }
     [Parameter] public string? Height { get; set; }
@@ -50,17 +48,11 @@ public class SfChart : SfContainer
         builder.AddAttribute(2, "style", "display:flex;flex-wrap:wrap;justify-content:center;gap:4px 16px");
         foreach (ChartSeries s in series)
         {
-            bool hidden = _hidden.Contains(s.Name);
-            builder.OpenElement(3, "button");
-            builder.AddAttribute(4, "type", "button");
-            builder.AddAttribute(5, "class", "e-legend-item");
-            builder.AddAttribute(6, "aria-pressed", hidden ? "false" : "true");
-            builder.AddAttribute(7, "style", $"background:none;border:0;cursor:pointer;color:{text?.Color ?? TextColor};" +
-                $"font-size:{text?.Size ?? "13px"};opacity:{(hidden ? "0.5" : "1")}");
-            builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
-                () => { if (!_hidden.Remove(s.Name)) _hidden.Add(s.Name); }));
-            builder.AddMarkupContent(9, $"<span style=\"display:inline-block;width:10px;height:10px;margin-right:6px;border-radius:2px;background:{s.Fill}\"></span>");
-            builder.AddContent(10, s.Name);
+            builder.OpenElement(3, "span");
+            builder.AddAttribute(4, "class", "e-legend-item");
+            builder.AddAttribute(5, "style", $"color:{text?.Color ?? TextColor};font-size:{text?.Size ?? "13px"}");
+            builder.AddMarkupContent(6, $"<span style=\"display:inline-block;width:10px;height:10px;margin-right:6px;border-radius:2px;background:{s.Fill}\"></span>");
+            builder.AddContent(7, s.Name);
             builder.CloseElement();
         }
         builder.CloseElement();
@@ -84,7 +76,6 @@ public class SfChart : SfContainer
         var categories = new List<string>();
         var stacks = new Dictionary<(bool, ChartAxis, double), double>();
         var points = new List<Point>();
-        List<ChartSeries> visible = all.Where(s => !_hidden.Contains(s.Name)).ToList();
         foreach (ChartSeries s in all)
         {
             foreach (object item in Items(s.DataSource))
@@ -92,7 +83,6 @@ public class SfChart : SfContainer
                 object? x = Read(item, s.XName);
                 string label = category ? Convert.ToString(x, culture) ?? "" : LabelX(xAxis, ToNumber(x) ?? 0);
                 if (category && !categories.Contains(label)) categories.Add(label);
-                if (!visible.Contains(s)) continue;
                 double pos = category ? categories.IndexOf(label) : ToNumber(x) ?? 0;
                 double? y = ToNumber(Read(item, s.YName));
                 double y0 = 0, y1 = y ?? 0;
@@ -182,9 +172,9 @@ public class SfChart : SfContainer
         }
 
         // Series, in their order.
-        var columnSlots = visible.Where(s => s.Type is ChartSeriesType.Column or ChartSeriesType.StackingColumn)
+        var columnSlots = all.Where(s => s.Type is ChartSeriesType.Column or ChartSeriesType.StackingColumn)
             .Select(s => s.Type == ChartSeriesType.StackingColumn ? null : s).Distinct().ToList();
-        foreach (ChartSeries s in visible)
+        foreach (ChartSeries s in all)
         {
             ChartAxis axis = AxisOf(s);
             List<Point> own = points.Where(p => p.Series == s).ToList();
