@@ -68,6 +68,9 @@ public class CoreJobTests
         var low = await meters.ChangeAsync(new MeterChange(new(2024, 2, 10), 1100, 250, "Neu", null, 0, 0));
         Assert.Equal("Der Schlussstand Einspeisung ist kleiner als die letzte Ablesung (300 kWh).", Assert.Single(low.Errors));
         Assert.True((await meters.ChangeAsync(new MeterChange(new(2024, 2, 10), 1120, 320, "Neu", "X1", 0, 0))).Success);
+        // Ein weiterer Wechsel, bevor der neue Zähler abgelesen wurde: dessen Stände, nicht die des alten, sind die Grenze.
+        Assert.True((await meters.ChangeAsync(new MeterChange(new(2024, 2, 20), 5, 4, "Noch neuer", null, 0, 0))).Success);
+        Assert.True((await meters.UndoLatestChangeAsync()).Success);
 
         var afterChange = new Reading { Date = new(2024, 3, 1), GridImport = 50, GridExport = 30, Production = 600 };
         Assert.True((await readings.SaveAsync(afterChange)).Success);

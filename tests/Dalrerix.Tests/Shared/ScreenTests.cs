@@ -211,6 +211,8 @@ public class ScreenTests : SharedApp
         var meters = await Get<MeterService>().GetAllAsync();
         Assert.Equal(["Zweirichtungszähler", "Neuer Zähler"], meters.Select(m => m.Name));
         Assert.Equal((DateTime.Today, meters[0].FinalGridExport), (meters[1].InstalledDate, (await Get<ReadingService>().GetAllAsync())[^1].GridExport));
+        await Click(app, "Zählerwechsel erfassen");
+        app.WaitForAssertion(() => Assert.Equal("Alter Zähler: Neuer Zähler", app.Find(".e-dialog p.muted").TextContent.Trim()));
 
         var undoing = Click(app, "Letzten Wechsel rückgängig");
         Sees(app, "Der Zähler „Neuer Zähler“ wird entfernt.");

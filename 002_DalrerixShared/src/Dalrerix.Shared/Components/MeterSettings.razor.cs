@@ -42,7 +42,7 @@ public class MeterSettings : ComponentBase
     {
         _meters = await Meters.GetAllAsync();
         var readings = await Readings.GetAllAsync();
-        _lastReading = readings.LastOrDefault();
+        _lastReading = readings.LastOrDefault(r => _meters.Count < 2 || r.Date >= _meters[^1].InstalledDate);
     }
 
     private async Task CreateFirstAsync()

@@ -88,7 +88,8 @@ public sealed class MeterService
                 "Diese stammen vom neuen Zähler – bitte zuerst den Wechsel erfassen und die Ablesungen danach eintragen.");
         }
 
-        Reading? last = readings.LastOrDefault(r => r.Date >= oldMeter.InstalledDate) ?? readings.LastOrDefault();
+        Reading? last = readings.LastOrDefault(r => r.Date >= oldMeter.InstalledDate)
+            ?? (await db.Meters.CountAsync() == 1 ? readings.LastOrDefault() : null);
         var errors = new List<string>();
         if (last != null)
         {
