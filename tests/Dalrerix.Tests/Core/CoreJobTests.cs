@@ -204,6 +204,8 @@ public class CoreJobTests
         using var app = new CoreApp();
         var transfer = app.Get<DataTransferService>();
         Assert.False(await transfer.HasDataAsync());
+        await app.Get<MeterService>().CreateFirstAsync("Mein Zähler", null);
+        Assert.True(await transfer.HasDataAsync());
         var demo = Demo();
         demo.Readings[^1].Source = ReadingSource.Import;
         Assert.True((await transfer.ReplaceAllAsync(demo)).Success);
@@ -220,6 +222,12 @@ public class CoreJobTests
 
         imported.Readings.Add(new Reading { Date = imported.Readings[0].Date });
         Assert.StartsWith("Die Datei enthält mehrere Ablesungen", Assert.Single((await transfer.ReplaceAllAsync(imported)).Errors));
+        imported.Readings.RemoveAt(imported.Readings.Count - 1);
+        imported.Meters.Add(new Meter { Name = "Doppelt", InstalledDate = imported.Meters[0].InstalledDate });
+        Assert.StartsWith("Die Datei enthält mehrere Zähler", Assert.Single((await transfer.ReplaceAllAsync(imported)).Errors));
+        imported.Tariffs.Add(new Tariff { ValidFrom = imported.Tariffs[0].ValidFrom });
+        Assert.StartsWith("Die Datei enthält mehrere Tarife", Assert.Single((await transfer.ReplaceAllAsync(imported)).Errors));
+        Assert.Equal(before.TotalBenefit, (await app.Get<CalculationService>().GetDashboardAsync()).TotalBenefit);
     }
 
     [Fact]
@@ -273,6 +281,7 @@ public class CoreJobTests
             sheet.Cell(r + 2, 5).FormulaA1 = rows[r].Price;
             sheet.Cell(r + 2, 6).FormulaA1 = rows[r].Fit;
         }
+        sheet.Cell(3, 7).Value = "Wechselrichter getauscht";
         sheet.Cell(5, 1).Value = "Summe";
         sheet.Cell(6, 1).Value = new DateTime(2023, 4, 1);
         var costs = book.AddWorksheet("Kosten");

@@ -24,7 +24,7 @@ public sealed class DataTransferService(
     {
         await using AppDbContext db = await dbFactory.CreateDbContextAsync();
         return await db.Readings.AnyAsync() || await db.Investments.AnyAsync()
-            || await db.Tariffs.AnyAsync();
+            || await db.Tariffs.AnyAsync() || await db.Meters.AnyAsync();
     }
 
     /// <summary>
@@ -37,6 +37,12 @@ public sealed class DataTransferService(
         var duplicate = data.Readings.GroupBy(r => r.Date.Date).FirstOrDefault(g => g.Count() > 1);
         if (duplicate != null)
             return SaveResult.Fail($"Die Datei enthält mehrere Ablesungen für den {duplicate.Key:dd.MM.yyyy}.");
+        var duplicateTariff = data.Tariffs.GroupBy(t => t.ValidFrom.Date).FirstOrDefault(g => g.Count() > 1);
+        if (duplicateTariff != null)
+            return SaveResult.Fail($"Die Datei enthält mehrere Tarife ab dem {duplicateTariff.Key:dd.MM.yyyy}.");
+        var duplicateMeter = data.Meters.GroupBy(m => m.InstalledDate.Date).FirstOrDefault(g => g.Count() > 1);
+        if (duplicateMeter != null)
+            return SaveResult.Fail($"Die Datei enthält mehrere Zähler mit Einbau am {duplicateMeter.Key:dd.MM.yyyy}.");
 
         await using AppDbContext db = await dbFactory.CreateDbContextAsync();
         await using IDbContextTransaction transaction = await db.Database.BeginTransactionAsync();

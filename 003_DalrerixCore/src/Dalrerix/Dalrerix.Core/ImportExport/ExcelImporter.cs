@@ -87,7 +87,7 @@ public static partial class ExcelImporter
                 Source = ReadingSource.Import,
             };
 
-            // Zählerwechsel: Einspeisung fällt, der Verbrauchszählerstand sinkt ODER die Zeile erwähnt einen Wechsel.
+            // Zählerwechsel: Einspeisung fällt, der Verbrauchszählerstand sinkt ODER die Zeile erwähnt einen Zählerwechsel.
             bool meterChange = previous is not null
                 && (reading.GridExport < previous.GridExport
                     || (reading.GridImport is not null && lastMeterStand is not null && reading.GridImport < lastMeterStand)
@@ -291,7 +291,8 @@ public static partial class ExcelImporter
 
     private static bool RowMentionsMeterChange(IXLRow row)
     {
-        return row.CellsUsed().Any(c => c.DataType == XLDataType.Text && c.GetString().Contains("wechsel", StringComparison.OrdinalIgnoreCase));
+        return row.CellsUsed().Any(c => c.DataType == XLDataType.Text && c.GetString().Contains("wechsel", StringComparison.OrdinalIgnoreCase)
+            && c.GetString().Contains("zähler", StringComparison.OrdinalIgnoreCase));
     }
 
     /// <summary>Liest die Tarifhöhe aus dem Faktor am Ende der Excel-Formel der Spalte, z.B. (D3-D2)*0,2531 → 0,2531.</summary>
