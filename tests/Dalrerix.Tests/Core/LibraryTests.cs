@@ -88,6 +88,7 @@ public class LibraryTests
         Assert.Null(ClientLogRules.Line(" \t", 10));
         Assert.Equal("a b", ClientLogRules.Line("a\nb", 10));
         Assert.Equal("abcd…", ClientLogRules.Line("abcdefgh", 5));
+        Assert.Equal(("abcd…", "abcd…"), (ClientLogRules.Line(" abcde fgh", 5), ClientLogRules.Block("abcde\nfgh", 5)));
         Assert.Equal("a\nb\nc\td", ClientLogRules.Block("a\r\nb\rc\td\u0001\n", 20));
 
         var cleaned = ClientLogRules.Clean(Entry(" ") with { Level = (ClientLogLevel)9, Count = 0, Category = new string('k', 300) });

@@ -111,7 +111,7 @@ public class ErrorReporterTests
 
         reporter.Report(ClientLogLevel.Error, "Dalrerix.Test", "Wieder kaputt");
         clock.Now += TimeSpan.FromMinutes(9);
-        reporter.Report(ClientLogLevel.Error, "Dalrerix.Test", "Wieder kaputt");
+        reporter.Report(ClientLogLevel.Error, "Dalrerix.Test", "Wieder kaputt\nin der zweiten Zeile anders");
         await reporter.FlushAsync();
         Assert.Equal(1, Assert.Single((await server.NextAsync()).Entries).Count);
 

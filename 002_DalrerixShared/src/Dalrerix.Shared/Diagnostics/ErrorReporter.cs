@@ -247,8 +247,8 @@ public sealed class ErrorReporter
 
     private void Enqueue(ClientLogEntry entry)
     {
-        entry = ClientLogRules.Clean(entry);
         string signature = ClientLogRules.Signature(entry);
+        entry = ClientLogRules.Clean(entry);
         DateTimeOffset now = time.GetUtcNow();
 
         lock (gate)

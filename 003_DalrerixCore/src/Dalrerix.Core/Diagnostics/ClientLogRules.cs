@@ -75,13 +75,13 @@ namespace Dalrerix.Core.Diagnostics
             if (string.IsNullOrWhiteSpace(value)) return null;
 
             StringBuilder builder = new(Math.Min(value.Length, maxLength + 1));
-            foreach (char c in value)
+            foreach (char c in value.Trim())
             {
                 builder.Append(char.IsControl(c) ? ' ' : c);
                 if (builder.Length > maxLength) break;
             }
 
-            return Truncate(builder.ToString().Trim(), maxLength);
+            return Truncate(builder.ToString(), maxLength).Trim();
         }
 
         // Exception text keeps its line breaks (NL and TAB survive, CRLF and a lone
@@ -91,6 +91,7 @@ namespace Dalrerix.Core.Diagnostics
         {
             if (string.IsNullOrWhiteSpace(value)) return null;
 
+            value = value.TrimEnd();
             StringBuilder builder = new(System.Math.Min(value.Length, maxLength + 1));
             for (int i = 0; i < value.Length && builder.Length <= maxLength; i++)
             {
@@ -106,7 +107,7 @@ namespace Dalrerix.Core.Diagnostics
                 }
             }
 
-            return Truncate(builder.ToString().TrimEnd(), maxLength);
+            return Truncate(builder.ToString(), maxLength).TrimEnd();
         }
 
         private static string Truncate(string value, int maxLength) =>
