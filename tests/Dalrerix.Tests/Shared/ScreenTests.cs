@@ -43,6 +43,15 @@ public class ScreenTests : SharedApp
         await Click(app, "Einrichtung starten");
         Sees(app, "Dalrerix einrichten");
 
+        // Die ersten Tage: noch kein Monat ist vollständig.
+        var readings = Get<ReadingService>();
+        await readings.SaveAsync(new Reading { Date = DateTime.Today.AddDays(-10), GridExport = 0, Production = 0 });
+        await readings.SaveAsync(new Reading { Date = DateTime.Today, GridExport = 40, Production = 100 });
+        Nav.NavigateTo("");
+        Sees(app, "Tage erfasst");
+        foreach (var reading in await readings.GetAllAsync()) await readings.DeleteAsync(reading.Id);
+        Nav.NavigateTo("setup");
+
         await DemoData.WriteAsync(DatabasePath, DateTime.Today);
         var data = await Get<CalculationService>().GetDashboardAsync();
         Nav.NavigateTo("");
