@@ -34,14 +34,14 @@ public sealed class MeterTimeline
                 .Where(r => timeline.MeterFor(r.Date)?.Id == meter.Id)
                 .ToList();
 
-            decimal last = meter.FinalGridImport
+            decimal finalImport = meter.FinalGridImport
                 ?? onMeter.LastOrDefault(r => r.GridImport.HasValue)?.GridImport
                 ?? meter.InitialGridImport;
             decimal finalExport = meter.FinalGridExport
                 ?? onMeter.LastOrDefault()?.GridExport
                 ?? meter.InitialGridExport;
 
-            importBefore += last - meter.InitialGridImport;
+            importBefore += finalImport - meter.InitialGridImport;
             exportBefore += finalExport - meter.InitialGridExport;
         }
 

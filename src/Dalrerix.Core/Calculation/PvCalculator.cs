@@ -62,7 +62,7 @@ namespace Dalrerix.Core.Calculation
                 var gridExportTotal = meterTimeline.EffectiveGridExport(reading);
 
                 int? days;
-                decimal gridImport;
+                decimal production;
                 decimal gridExport;
                 decimal? effectiveGridImport;
                 (decimal ElectricityPrice, decimal FeedInTariff) rates;
@@ -71,7 +71,7 @@ namespace Dalrerix.Core.Calculation
                 {
                     // the first reading has no predecessor – its counter values are taken as they are
                     days = null;
-                    gridImport = reading.Production;
+                    production = reading.Production;
                     gridExport = gridExportTotal;
                     effectiveGridImport = null;
                     rates = RatesAt(sortedTariffs, reading.Date);
@@ -79,7 +79,7 @@ namespace Dalrerix.Core.Calculation
                 else
                 {
                     days = (reading.Date.Date - previousResult.Date.Date).Days;
-                    gridImport = reading.Production - previousResult.ProductionTotal;
+                    production = reading.Production - previousResult.ProductionTotal;
                     gridExport = gridExportTotal - previousResult.GridExportTotal;
                     effectiveGridImport = gridImportTotal is not null && previousResult.GridImportTotal is not null
                         ? gridImportTotal.Value - previousResult.GridImportTotal.Value
@@ -88,7 +88,7 @@ namespace Dalrerix.Core.Calculation
                         ? WeightedRates(sortedTariffs, previousResult.Date, reading.Date)
                         : RatesAt(sortedTariffs, reading.Date);
 
-                    if (gridImport < 0m)
+                    if (production < 0m)
                     {
                         warnings.Add($"{Format(reading.Date)}: Produktion ist kleiner als bei der vorherigen Ablesung.");
                     }
@@ -102,7 +102,7 @@ namespace Dalrerix.Core.Calculation
                     }
                 }
 
-                var selfConsumption = gridImport - gridExport;
+                var selfConsumption = production - gridExport;
                 var savings = selfConsumption * rates.ElectricityPrice;
                 var feedInRevenue = gridExport * rates.FeedInTariff;
                 savingsTotal += savings;
@@ -130,13 +130,13 @@ namespace Dalrerix.Core.Calculation
                     SelfConsumptionRateTotal = productionTotal > 0m ? selfConsumptionTotal / productionTotal : null,
                     GridImport = effectiveGridImport,
                     GridExport = gridExport,
-                    Production = gridImport,
+                    Production = production,
                     SelfConsumption = selfConsumption,
-                    SelfConsumptionRate = gridImport > 0m ? selfConsumption / gridImport : null,
+                    SelfConsumptionRate = production > 0m ? selfConsumption / production : null,
                     Autarky = effectiveGridImport is not null && selfConsumption + effectiveGridImport.Value > 0m
                         ? selfConsumption / (selfConsumption + effectiveGridImport.Value)
                         : null,
-                    ProductionPerDay = days is { } calendarDays && calendarDays > 0 ? gridImport / calendarDays : null,
+                    ProductionPerDay = days is { } calendarDays && calendarDays > 0 ? production / calendarDays : null,
                     ElectricityPrice = rates.ElectricityPrice,
                     FeedInTariff = rates.FeedInTariff,
                     Savings = savings,

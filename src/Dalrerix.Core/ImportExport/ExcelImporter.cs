@@ -53,7 +53,7 @@ public static partial class ExcelImporter
         int productionColumn = FindColumn(sheet, "produktion")!.Value;
         int? meterColumn = FindColumn(sheet, "zählerstand");
         int? savingsColumn = FindColumn(sheet, "ersparnis monat");
-        int? refundColumn = FindColumn(sheet, "vergütung gesamt");
+        int? feedInRevenueColumn = FindColumn(sheet, "vergütung gesamt");
 
         var data = new ImportData { Format = LegacyFormat };
         var rates = new List<(DateTime Date, decimal? Price, decimal? Fit)>();
@@ -111,7 +111,7 @@ public static partial class ExcelImporter
             }
 
             data.Readings.Add(reading);
-            rates.Add((reading.Date, RateFromFormula(sheet, row, savingsColumn), RateFromFormula(sheet, row, refundColumn)));
+            rates.Add((reading.Date, RateFromFormula(sheet, row, savingsColumn), RateFromFormula(sheet, row, feedInRevenueColumn)));
             previous = reading;
             if (gridImport is not null)
             {
