@@ -35,48 +35,48 @@ public class ConfirmDialog : ComponentBase
         _pending?.TrySetResult(result);
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<SfDialog>(0);
-        __builder.AddComponentParameter(1, "Width", (object)"420px");
-        __builder.AddComponentParameter(2, "IsModal", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-        __builder.AddComponentParameter(3, "ShowCloseIcon", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-        __builder.AddComponentParameter(4, "Header", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_title));
-        __builder.AddComponentParameter(5, "CssClass", (object)"confirm-dialog");
-        __builder.AddComponentParameter(6, "Visible", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(_visible));
-        __builder.AddComponentParameter(7, "VisibleChanged", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<bool>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>((object)this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<bool>((object)this, __value => _visible = __value, _visible))));
-        __builder.AddAttribute(8, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder2) =>
+        builder.OpenComponent<SfDialog>(0);
+        builder.AddComponentParameter(1, "Width", "420px");
+        builder.AddComponentParameter(2, "IsModal", true);
+        builder.AddComponentParameter(3, "ShowCloseIcon", true);
+        builder.AddComponentParameter(4, "Header", _title);
+        builder.AddComponentParameter(5, "CssClass", "confirm-dialog");
+        builder.AddComponentParameter(6, "Visible", _visible);
+        builder.AddComponentParameter(7, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _visible = value));
+        builder.AddAttribute(8, "ChildContent", (RenderFragment)(dialog =>
         {
-            __builder2.OpenComponent<DialogEvents>(9);
-            __builder2.AddComponentParameter(10, "Closed", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<CloseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<CloseEventArgs>((object)this, (Action)(() => Complete(false)))));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(11, "\r\n    ");
-            __builder2.OpenComponent<DialogTemplates>(12);
-            __builder2.AddAttribute(13, "Content", (RenderFragment)((RenderTreeBuilder __builder3) =>
+            dialog.OpenComponent<DialogEvents>(9);
+            dialog.AddComponentParameter(10, "Closed", EventCallback.Factory.Create<CloseEventArgs>(this, () => Complete(false)));
+            dialog.CloseComponent();
+            dialog.AddMarkupContent(11, "\r\n    ");
+            dialog.OpenComponent<DialogTemplates>(12);
+            dialog.AddAttribute(13, "Content", (RenderFragment)(content =>
             {
-                __builder3.OpenElement(14, "p");
-                __builder3.AddContent(15, _message);
-                __builder3.CloseElement();
+                content.OpenElement(14, "p");
+                content.AddContent(15, _message);
+                content.CloseElement();
             }));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(16, "\r\n    ");
-            __builder2.OpenComponent<DialogButtons>(17);
-            __builder2.AddAttribute(18, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder3) =>
+            dialog.CloseComponent();
+            dialog.AddMarkupContent(16, "\r\n    ");
+            dialog.OpenComponent<DialogButtons>(17);
+            dialog.AddAttribute(18, "ChildContent", (RenderFragment)(buttons =>
             {
-                __builder3.OpenComponent<DialogButton>(19);
-                __builder3.AddComponentParameter(20, "Content", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_confirmText));
-                __builder3.AddComponentParameter(21, "IsPrimary", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                __builder3.AddComponentParameter(22, "CssClass", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_danger ? "e-danger" : ""));
-                __builder3.AddComponentParameter(23, "OnClick", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>((object)this, (Action)(() => Complete(true)))));
-                __builder3.CloseComponent();
-                __builder3.AddMarkupContent(24, "\r\n        ");
-                __builder3.OpenComponent<DialogButton>(25);
-                __builder3.AddComponentParameter(26, "Content", (object)"Abbrechen");
-                __builder3.AddComponentParameter(27, "OnClick", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>((object)this, (Action)(() => Complete(false)))));
-                __builder3.CloseComponent();
+                buttons.OpenComponent<DialogButton>(19);
+                buttons.AddComponentParameter(20, "Content", _confirmText);
+                buttons.AddComponentParameter(21, "IsPrimary", true);
+                buttons.AddComponentParameter(22, "CssClass", _danger ? "e-danger" : "");
+                buttons.AddComponentParameter(23, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Complete(true)));
+                buttons.CloseComponent();
+                buttons.AddMarkupContent(24, "\r\n        ");
+                buttons.OpenComponent<DialogButton>(25);
+                buttons.AddComponentParameter(26, "Content", "Abbrechen");
+                buttons.AddComponentParameter(27, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Complete(false)));
+                buttons.CloseComponent();
             }));
-            __builder2.CloseComponent();
+            dialog.CloseComponent();
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }

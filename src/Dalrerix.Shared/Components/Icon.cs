@@ -60,21 +60,21 @@ public class Icon : ComponentBase
     [Parameter] public int Size { get; set; } = 24;
     [Parameter] public string? CssClass { get; set; }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "svg");
-        __builder.AddAttribute(1, "class", $"icon {CssClass}");
-        __builder.AddAttribute(2, "width", Size);
-        __builder.AddAttribute(3, "height", Size);
-        __builder.AddAttribute(4, "viewBox", "0 0 24 24");
-        __builder.AddAttribute(5, "fill", "none");
-        __builder.AddAttribute(6, "stroke", "currentColor");
-        __builder.AddAttribute(7, "stroke-width", "1.5");
-        __builder.AddAttribute(8, "stroke-linecap", "round");
-        __builder.AddAttribute(9, "stroke-linejoin", "round");
-        __builder.AddAttribute(10, "aria-hidden", "true");
-        __builder.AddAttribute(11, "focusable", "false");
-        __builder.AddContent(12, (MarkupString)(Paths.TryGetValue(Name, out var p) ? p : ""));
-        __builder.CloseElement();
+        builder.OpenElement(0, "svg");
+        builder.AddAttribute(1, "class", $"icon {CssClass}");
+        builder.AddAttribute(2, "width", Size);
+        builder.AddAttribute(3, "height", Size);
+        builder.AddAttribute(4, "viewBox", "0 0 24 24");
+        builder.AddAttribute(5, "fill", "none");
+        builder.AddAttribute(6, "stroke", "currentColor");
+        builder.AddAttribute(7, "stroke-width", "1.5");
+        builder.AddAttribute(8, "stroke-linecap", "round");
+        builder.AddAttribute(9, "stroke-linejoin", "round");
+        builder.AddAttribute(10, "aria-hidden", "true");
+        builder.AddAttribute(11, "focusable", "false");
+        builder.AddContent(12, (MarkupString)(Paths.TryGetValue(Name, out var p) ? p : ""));
+        builder.CloseElement();
     }
 }

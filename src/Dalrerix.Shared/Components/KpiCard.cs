@@ -12,42 +12,42 @@ public class KpiCard : ComponentBase
     [Parameter] public string? Hint { get; set; }
     [Parameter] public RenderFragment? ChildContent { get; set; }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "kpi");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "kpi");
 
-        __builder.OpenElement(2, "div");
-        __builder.AddAttribute(3, "class", "kpi-top");
-        __builder.OpenElement(4, "span");
-        __builder.AddAttribute(5, "class", "kpi-icon");
-        __builder.OpenComponent<Icon>(6);
-        __builder.AddComponentParameter(7, nameof(Icon.Name), IconName);
-        __builder.AddComponentParameter(8, nameof(Icon.Size), 20);
-        __builder.CloseComponent();
-        __builder.CloseElement();
-        __builder.AddMarkupContent(9, "\r\n        ");
-        __builder.OpenElement(10, "span");
-        __builder.AddAttribute(11, "class", "kpi-label");
-        __builder.AddContent(12, Label);
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.OpenElement(2, "div");
+        builder.AddAttribute(3, "class", "kpi-top");
+        builder.OpenElement(4, "span");
+        builder.AddAttribute(5, "class", "kpi-icon");
+        builder.OpenComponent<Icon>(6);
+        builder.AddComponentParameter(7, nameof(Icon.Name), IconName);
+        builder.AddComponentParameter(8, nameof(Icon.Size), 20);
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.AddMarkupContent(9, "\r\n        ");
+        builder.OpenElement(10, "span");
+        builder.AddAttribute(11, "class", "kpi-label");
+        builder.AddContent(12, Label);
+        builder.CloseElement();
+        builder.CloseElement();
 
-        __builder.AddMarkupContent(13, "\r\n    ");
-        __builder.OpenElement(14, "div");
-        __builder.AddAttribute(15, "class", "kpi-value");
-        __builder.AddContent(16, Value);
-        __builder.CloseElement();
+        builder.AddMarkupContent(13, "\r\n    ");
+        builder.OpenElement(14, "div");
+        builder.AddAttribute(15, "class", "kpi-value");
+        builder.AddContent(16, Value);
+        builder.CloseElement();
 
         if (!string.IsNullOrEmpty(Hint))
         {
-            __builder.OpenElement(17, "div");
-            __builder.AddAttribute(18, "class", "kpi-hint");
-            __builder.AddContent(19, Hint);
-            __builder.CloseElement();
+            builder.OpenElement(17, "div");
+            builder.AddAttribute(18, "class", "kpi-hint");
+            builder.AddContent(19, Hint);
+            builder.CloseElement();
         }
 
-        __builder.AddContent(20, ChildContent);
-        __builder.CloseElement();
+        builder.AddContent(20, ChildContent);
+        builder.CloseElement();
     }
 }

@@ -24,34 +24,34 @@ public class PageHead : ComponentBase
     /// </summary>
     [Parameter] public bool ActionsOnMobile { get; set; }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "page-head");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "page-head");
 
-        __builder.OpenElement(2, "div");
+        builder.OpenElement(2, "div");
         if (!string.IsNullOrEmpty(Eyebrow))
         {
-            __builder.OpenElement(3, "div");
-            __builder.AddAttribute(4, "class", "eyebrow");
-            __builder.AddContent(5, Eyebrow);
-            __builder.CloseElement();
+            builder.OpenElement(3, "div");
+            builder.AddAttribute(4, "class", "eyebrow");
+            builder.AddContent(5, Eyebrow);
+            builder.CloseElement();
         }
-        __builder.OpenElement(6, "h1");
-        __builder.AddAttribute(7, "class", "page-title");
-        __builder.AddContent(8, Title);
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.OpenElement(6, "h1");
+        builder.AddAttribute(7, "class", "page-title");
+        builder.AddContent(8, Title);
+        builder.CloseElement();
+        builder.CloseElement();
 
         if (ChildContent is not null)
         {
-            __builder.OpenElement(9, "div");
-            __builder.AddAttribute(10, "class",
+            builder.OpenElement(9, "div");
+            builder.AddAttribute(10, "class",
                 "page-actions " + (ActionsOnMobile ? "" : "only-desktop"));
-            __builder.AddContent(11, ChildContent);
-            __builder.CloseElement();
+            builder.AddContent(11, ChildContent);
+            builder.CloseElement();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }

@@ -14,37 +14,37 @@ public class RecordTile : ComponentBase
     [Parameter, EditorRequired] public string Value { get; set; } = "";
     [Parameter] public string? When { get; set; }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "record");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "record");
 
-        __builder.OpenElement(2, "span");
-        __builder.AddAttribute(3, "class", "record-icon");
-        __builder.OpenComponent<Icon>(4);
-        __builder.AddComponentParameter(5, nameof(Icon.Name), IconName);
-        __builder.AddComponentParameter(6, nameof(Icon.Size), 22);
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.OpenElement(2, "span");
+        builder.AddAttribute(3, "class", "record-icon");
+        builder.OpenComponent<Icon>(4);
+        builder.AddComponentParameter(5, nameof(Icon.Name), IconName);
+        builder.AddComponentParameter(6, nameof(Icon.Size), 22);
+        builder.CloseComponent();
+        builder.CloseElement();
 
-        __builder.AddMarkupContent(7, "\r\n    ");
-        __builder.OpenElement(8, "span");
-        __builder.AddAttribute(9, "class", "record-title");
-        __builder.AddContent(10, Title);
-        __builder.CloseElement();
+        builder.AddMarkupContent(7, "\r\n    ");
+        builder.OpenElement(8, "span");
+        builder.AddAttribute(9, "class", "record-title");
+        builder.AddContent(10, Title);
+        builder.CloseElement();
 
-        __builder.AddMarkupContent(11, "\r\n    ");
-        __builder.OpenElement(12, "span");
-        __builder.AddAttribute(13, "class", "record-value");
-        __builder.AddContent(14, Value);
-        __builder.CloseElement();
+        builder.AddMarkupContent(11, "\r\n    ");
+        builder.OpenElement(12, "span");
+        builder.AddAttribute(13, "class", "record-value");
+        builder.AddContent(14, Value);
+        builder.CloseElement();
 
-        __builder.AddMarkupContent(15, "\r\n    ");
-        __builder.OpenElement(16, "span");
-        __builder.AddAttribute(17, "class", "record-when");
-        __builder.AddContent(18, When);
-        __builder.CloseElement();
+        builder.AddMarkupContent(15, "\r\n    ");
+        builder.OpenElement(16, "span");
+        builder.AddAttribute(17, "class", "record-when");
+        builder.AddContent(18, When);
+        builder.CloseElement();
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -89,220 +90,220 @@ public class TariffSettings : ComponentBase
         await LoadAsync();
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // markup: tab pane with history + add button + editor dialog
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "tab-pane stack");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "tab-pane stack");
 
-        __builder.OpenElement(2, "div");
-        __builder.AddAttribute(3, "class", "toolbar");
-        __builder.AddMarkupContent(4, "<p>Arbeitspreis (brutto, ohne Grundpreis) und Einspeisevergütung gelten ab " +
+        builder.OpenElement(2, "div");
+        builder.AddAttribute(3, "class", "toolbar");
+        builder.AddMarkupContent(4, "<p>Arbeitspreis (brutto, ohne Grundpreis) und Einspeisevergütung gelten ab " +
             "dem Stichtag. Liegt ein Wechsel mitten in einem Ablesezeitraum, wird tagesgenau anteilig gerechnet.</p>\r\n        ");
-        __builder.OpenComponent<SfButton>(5);
-        __builder.AddComponentParameter(6, "CssClass", "e-primary btn-with-icon");
-        __builder.AddComponentParameter(7, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Edit(null)));
-        __builder.AddAttribute(8, "ChildContent", (RenderFragment)(__builder2 =>
+        builder.OpenComponent<SfButton>(5);
+        builder.AddComponentParameter(6, "CssClass", "e-primary btn-with-icon");
+        builder.AddComponentParameter(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Edit(null)));
+        builder.AddAttribute(8, "ChildContent", (RenderFragment)(content =>
         {
-            __builder2.OpenComponent<Icon>(9);
-            __builder2.AddComponentParameter(10, "Name", "plus");
-            __builder2.AddComponentParameter(11, "Size", 20);
-            __builder2.CloseComponent();
-            __builder2.AddContent(12, "Neuer Tarif");
+            content.OpenComponent<Icon>(9);
+            content.AddComponentParameter(10, "Name", "plus");
+            content.AddComponentParameter(11, "Size", 20);
+            content.CloseComponent();
+            content.AddContent(12, "Neuer Tarif");
         }));
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.CloseComponent();
+        builder.CloseElement();
 
         if (_tariffs is { Count: 0 })
         {
-            __builder.OpenElement(13, "div");
-            __builder.AddAttribute(14, "class", "notice warning");
-            __builder.OpenComponent<Icon>(15);
-            __builder.AddComponentParameter(16, "Name", "warning");
-            __builder.AddComponentParameter(17, "Size", 20);
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(18, "<span>Noch kein Tarif hinterlegt – ohne Tarif werden Ersparnis und Vergütung mit 0 € gerechnet.</span>");
-            __builder.CloseElement();
+            builder.OpenElement(13, "div");
+            builder.AddAttribute(14, "class", "notice warning");
+            builder.OpenComponent<Icon>(15);
+            builder.AddComponentParameter(16, "Name", "warning");
+            builder.AddComponentParameter(17, "Size", 20);
+            builder.CloseComponent();
+            builder.AddMarkupContent(18, "<span>Noch kein Tarif hinterlegt – ohne Tarif werden Ersparnis und Vergütung mit 0 € gerechnet.</span>");
+            builder.CloseElement();
         }
         else if (_tariffs is not null)
         {
-            __builder.OpenElement(19, "div");
-            __builder.AddAttribute(20, "class", "list");
+            builder.OpenElement(19, "div");
+            builder.AddAttribute(20, "class", "list");
 
             foreach (var tariff in _tariffs)
             {
-                __builder.OpenElement(21, "a");
-                __builder.AddAttribute(22, "class", "list-item");
-                __builder.AddAttribute(23, "href", "");
-                __builder.AddAttribute(24, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Edit(tariff)));
-                __builder.AddEventPreventDefaultAttribute(25, "onclick", true);
+                builder.OpenElement(21, "a");
+                builder.AddAttribute(22, "class", "list-item");
+                builder.AddAttribute(23, "href", "");
+                builder.AddAttribute(24, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Edit(tariff)));
+                builder.AddEventPreventDefaultAttribute(25, "onclick", true);
 
-                __builder.OpenElement(26, "span");
-                __builder.AddAttribute(27, "class", "list-title");
-                __builder.AddMarkupContent(28, "\r\n                        ab ");
-                __builder.AddContent(29, Format.Day(tariff.ValidFrom));
+                builder.OpenElement(26, "span");
+                builder.AddAttribute(27, "class", "list-title");
+                builder.AddMarkupContent(28, "\r\n                        ab ");
+                builder.AddContent(29, Format.Day(tariff.ValidFrom));
                 if (tariff.Id == _current?.Id)
                 {
-                    __builder.AddMarkupContent(30, "<span class=\"chip success\">aktuell</span>");
+                    builder.AddMarkupContent(30, "<span class=\"chip success\">aktuell</span>");
                 }
-                __builder.CloseElement();
+                builder.CloseElement();
 
-                __builder.AddMarkupContent(31, "\r\n                    ");
-                __builder.OpenElement(32, "span");
-                __builder.AddAttribute(33, "class", "list-meta");
-                __builder.OpenElement(34, "span");
-                __builder.AddAttribute(35, "class", "nowrap");
-                __builder.AddMarkupContent(36, "Vergütung ");
-                __builder.AddContent(37, Format.Rate(tariff.FeedInTariff));
-                __builder.CloseElement();
-                __builder.AddContent(38, tariff.ProviderName is null ? "" : $" · {tariff.ProviderName}");
-                __builder.CloseElement();
+                builder.AddMarkupContent(31, "\r\n                    ");
+                builder.OpenElement(32, "span");
+                builder.AddAttribute(33, "class", "list-meta");
+                builder.OpenElement(34, "span");
+                builder.AddAttribute(35, "class", "nowrap");
+                builder.AddMarkupContent(36, "Vergütung ");
+                builder.AddContent(37, Format.Rate(tariff.FeedInTariff));
+                builder.CloseElement();
+                builder.AddContent(38, tariff.ProviderName is null ? "" : $" · {tariff.ProviderName}");
+                builder.CloseElement();
 
-                __builder.AddMarkupContent(39, "\r\n                    ");
-                __builder.OpenElement(40, "span");
-                __builder.AddAttribute(41, "class", "list-amount");
-                __builder.AddContent(42, Format.Rate(tariff.ElectricityPrice));
-                __builder.OpenComponent<Icon>(43);
-                __builder.AddComponentParameter(44, "Name", "chevron-right");
-                __builder.AddComponentParameter(45, "Size", 18);
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.AddMarkupContent(39, "\r\n                    ");
+                builder.OpenElement(40, "span");
+                builder.AddAttribute(41, "class", "list-amount");
+                builder.AddContent(42, Format.Rate(tariff.ElectricityPrice));
+                builder.OpenComponent<Icon>(43);
+                builder.AddComponentParameter(44, "Name", "chevron-right");
+                builder.AddComponentParameter(45, "Size", 18);
+                builder.CloseComponent();
+                builder.CloseElement();
 
-                __builder.CloseElement();
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
+            builder.CloseElement();
         }
 
-        __builder.CloseElement(); // tab-pane
+        builder.CloseElement(); // tab-pane
 
-        __builder.AddMarkupContent(46, "\r\n\r\n");
+        builder.AddMarkupContent(46, "\r\n\r\n");
         // editor dialog
-        __builder.OpenComponent<SfDialog>(47);
-        __builder.AddComponentParameter(48, "Width", "min(440px, 94vw)");
-        __builder.AddComponentParameter(49, "IsModal", true);
-        __builder.AddComponentParameter(50, "ShowCloseIcon", true);
-        __builder.AddComponentParameter(51, "Header", _isNew ? "Neuer Tarif" : "Tarif bearbeiten");
-        __builder.AddComponentParameter(52, "Visible", _dialogVisible);
-        __builder.AddComponentParameter(53, "VisibleChanged", EventCallback.Factory.Create<bool>(this, __value => _dialogVisible = __value));
-        __builder.AddAttribute(54, "ChildContent", (RenderFragment)(__builder2 =>
+        builder.OpenComponent<SfDialog>(47);
+        builder.AddComponentParameter(48, "Width", "min(440px, 94vw)");
+        builder.AddComponentParameter(49, "IsModal", true);
+        builder.AddComponentParameter(50, "ShowCloseIcon", true);
+        builder.AddComponentParameter(51, "Header", _isNew ? "Neuer Tarif" : "Tarif bearbeiten");
+        builder.AddComponentParameter(52, "Visible", _dialogVisible);
+        builder.AddComponentParameter(53, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => _dialogVisible = value));
+        builder.AddAttribute(54, "ChildContent", (RenderFragment)(dialog =>
         {
-            __builder2.OpenComponent<DialogTemplates>(55);
-            __builder2.AddAttribute(56, "Content", (RenderFragment)(__builder3 =>
+            dialog.OpenComponent<DialogTemplates>(55);
+            dialog.AddAttribute(56, "Content", (RenderFragment)(content =>
             {
-                __builder3.OpenElement(57, "div");
-                __builder3.AddAttribute(58, "class", "form-grid");
+                content.OpenElement(57, "div");
+                content.AddAttribute(58, "class", "form-grid");
 
-                __builder3.OpenElement(59, "div");
-                __builder3.AddAttribute(60, "class", "field");
-                __builder3.AddMarkupContent(61, "<label>Gültig ab (Stichtag)</label>\r\n                    ");
-                __builder3.OpenComponent<SfDatePicker<DateTime>>(62);
-                __builder3.AddComponentParameter(63, "Format", "dd.MM.yyyy");
-                __builder3.AddComponentParameter(64, "Value", _edit.ValidFrom);
-                __builder3.AddComponentParameter(65, "ValueChanged", EventCallback.Factory.Create<DateTime>(this, __value => _edit.ValidFrom = __value));
-                __builder3.AddComponentParameter(66, "ValueExpression", (System.Linq.Expressions.Expression<Func<DateTime>>)(() => _edit.ValidFrom));
-                __builder3.CloseComponent();
-                __builder3.CloseElement();
+                content.OpenElement(59, "div");
+                content.AddAttribute(60, "class", "field");
+                content.AddMarkupContent(61, "<label>Gültig ab (Stichtag)</label>\r\n                    ");
+                content.OpenComponent<SfDatePicker<DateTime>>(62);
+                content.AddComponentParameter(63, "Format", "dd.MM.yyyy");
+                content.AddComponentParameter(64, "Value", _edit.ValidFrom);
+                content.AddComponentParameter(65, "ValueChanged", EventCallback.Factory.Create<DateTime>(this, value => _edit.ValidFrom = value));
+                content.AddComponentParameter(66, "ValueExpression", (Expression<Func<DateTime>>)(() => _edit.ValidFrom));
+                content.CloseComponent();
+                content.CloseElement();
 
-                __builder3.AddMarkupContent(67, "\r\n                ");
-                __builder3.OpenElement(68, "div");
-                __builder3.AddAttribute(69, "class", "form-grid two");
-                __builder3.OpenElement(70, "div");
-                __builder3.AddAttribute(71, "class", "field");
-                __builder3.AddMarkupContent(72, "<label>Arbeitspreis (€/kWh)</label>\r\n                        ");
-                __builder3.OpenComponent<SfNumericTextBox<decimal>>(73);
-                __builder3.AddComponentParameter(74, "Format", "N4");
-                __builder3.AddComponentParameter(75, "Decimals", 4);
-                __builder3.AddComponentParameter(76, "Min", 0m);
-                __builder3.AddComponentParameter(77, "ShowSpinButton", false);
-                __builder3.AddComponentParameter(78, "Placeholder", "z. B. 0,329");
-                __builder3.AddComponentParameter(79, "Value", _edit.ElectricityPrice);
-                __builder3.AddComponentParameter(80, "ValueChanged", EventCallback.Factory.Create<decimal>(this, __value => _edit.ElectricityPrice = __value));
-                __builder3.AddComponentParameter(81, "ValueExpression", (System.Linq.Expressions.Expression<Func<decimal>>)(() => _edit.ElectricityPrice));
-                __builder3.CloseComponent();
-                __builder3.CloseElement();
+                content.AddMarkupContent(67, "\r\n                ");
+                content.OpenElement(68, "div");
+                content.AddAttribute(69, "class", "form-grid two");
+                content.OpenElement(70, "div");
+                content.AddAttribute(71, "class", "field");
+                content.AddMarkupContent(72, "<label>Arbeitspreis (€/kWh)</label>\r\n                        ");
+                content.OpenComponent<SfNumericTextBox<decimal>>(73);
+                content.AddComponentParameter(74, "Format", "N4");
+                content.AddComponentParameter(75, "Decimals", 4);
+                content.AddComponentParameter(76, "Min", 0m);
+                content.AddComponentParameter(77, "ShowSpinButton", false);
+                content.AddComponentParameter(78, "Placeholder", "z. B. 0,329");
+                content.AddComponentParameter(79, "Value", _edit.ElectricityPrice);
+                content.AddComponentParameter(80, "ValueChanged", EventCallback.Factory.Create<decimal>(this, value => _edit.ElectricityPrice = value));
+                content.AddComponentParameter(81, "ValueExpression", (Expression<Func<decimal>>)(() => _edit.ElectricityPrice));
+                content.CloseComponent();
+                content.CloseElement();
 
-                __builder3.AddMarkupContent(82, "\r\n                    ");
-                __builder3.OpenElement(83, "div");
-                __builder3.AddAttribute(84, "class", "field");
-                __builder3.AddMarkupContent(85, "<label>Einspeisevergütung (€/kWh)</label>\r\n                        ");
-                __builder3.OpenComponent<SfNumericTextBox<decimal>>(86);
-                __builder3.AddComponentParameter(87, "Format", "N4");
-                __builder3.AddComponentParameter(88, "Decimals", 4);
-                __builder3.AddComponentParameter(89, "Min", 0m);
-                __builder3.AddComponentParameter(90, "ShowSpinButton", false);
-                __builder3.AddComponentParameter(91, "Placeholder", "z. B. 0,082");
-                __builder3.AddComponentParameter(92, "Value", _edit.FeedInTariff);
-                __builder3.AddComponentParameter(93, "ValueChanged", EventCallback.Factory.Create<decimal>(this, __value => _edit.FeedInTariff = __value));
-                __builder3.AddComponentParameter(94, "ValueExpression", (System.Linq.Expressions.Expression<Func<decimal>>)(() => _edit.FeedInTariff));
-                __builder3.CloseComponent();
-                __builder3.CloseElement();
-                __builder3.CloseElement();
+                content.AddMarkupContent(82, "\r\n                    ");
+                content.OpenElement(83, "div");
+                content.AddAttribute(84, "class", "field");
+                content.AddMarkupContent(85, "<label>Einspeisevergütung (€/kWh)</label>\r\n                        ");
+                content.OpenComponent<SfNumericTextBox<decimal>>(86);
+                content.AddComponentParameter(87, "Format", "N4");
+                content.AddComponentParameter(88, "Decimals", 4);
+                content.AddComponentParameter(89, "Min", 0m);
+                content.AddComponentParameter(90, "ShowSpinButton", false);
+                content.AddComponentParameter(91, "Placeholder", "z. B. 0,082");
+                content.AddComponentParameter(92, "Value", _edit.FeedInTariff);
+                content.AddComponentParameter(93, "ValueChanged", EventCallback.Factory.Create<decimal>(this, value => _edit.FeedInTariff = value));
+                content.AddComponentParameter(94, "ValueExpression", (Expression<Func<decimal>>)(() => _edit.FeedInTariff));
+                content.CloseComponent();
+                content.CloseElement();
+                content.CloseElement();
 
-                __builder3.AddMarkupContent(95, "\r\n                ");
-                __builder3.OpenElement(96, "div");
-                __builder3.AddAttribute(97, "class", "field");
-                __builder3.AddMarkupContent(98, "<label>Anbieter (optional)</label>\r\n                    ");
-                __builder3.OpenComponent<SfTextBox>(99);
-                __builder3.AddComponentParameter(100, "Value", _edit.ProviderName);
-                __builder3.AddComponentParameter(101, "ValueChanged", EventCallback.Factory.Create<string>(this, __value => _edit.ProviderName = __value));
-                __builder3.AddComponentParameter(102, "ValueExpression", (System.Linq.Expressions.Expression<Func<string>>)(() => _edit.ProviderName));
-                __builder3.CloseComponent();
-                __builder3.CloseElement();
+                content.AddMarkupContent(95, "\r\n                ");
+                content.OpenElement(96, "div");
+                content.AddAttribute(97, "class", "field");
+                content.AddMarkupContent(98, "<label>Anbieter (optional)</label>\r\n                    ");
+                content.OpenComponent<SfTextBox>(99);
+                content.AddComponentParameter(100, "Value", _edit.ProviderName);
+                content.AddComponentParameter(101, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _edit.ProviderName = value));
+                content.AddComponentParameter(102, "ValueExpression", (Expression<Func<string>>)(() => _edit.ProviderName));
+                content.CloseComponent();
+                content.CloseElement();
 
-                __builder3.AddMarkupContent(103, "\r\n                ");
-                __builder3.OpenElement(104, "div");
-                __builder3.AddAttribute(105, "class", "field");
-                __builder3.AddMarkupContent(106, "<label>Notiz (optional)</label>\r\n                    ");
-                __builder3.OpenComponent<SfTextBox>(107);
-                __builder3.AddComponentParameter(108, "Value", _edit.Notes);
-                __builder3.AddComponentParameter(109, "ValueChanged", EventCallback.Factory.Create<string>(this, __value => _edit.Notes = __value));
-                __builder3.AddComponentParameter(110, "ValueExpression", (System.Linq.Expressions.Expression<Func<string>>)(() => _edit.Notes));
-                __builder3.CloseComponent();
-                __builder3.CloseElement();
+                content.AddMarkupContent(103, "\r\n                ");
+                content.OpenElement(104, "div");
+                content.AddAttribute(105, "class", "field");
+                content.AddMarkupContent(106, "<label>Notiz (optional)</label>\r\n                    ");
+                content.OpenComponent<SfTextBox>(107);
+                content.AddComponentParameter(108, "Value", _edit.Notes);
+                content.AddComponentParameter(109, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _edit.Notes = value));
+                content.AddComponentParameter(110, "ValueExpression", (Expression<Func<string>>)(() => _edit.Notes));
+                content.CloseComponent();
+                content.CloseElement();
 
-                __builder3.AddMarkupContent(111, "\r\n                ");
-                __builder3.OpenComponent<ErrorList>(112);
-                __builder3.AddComponentParameter(113, "Errors", _errors);
-                __builder3.CloseComponent();
+                content.AddMarkupContent(111, "\r\n                ");
+                content.OpenComponent<ErrorList>(112);
+                content.AddComponentParameter(113, "Errors", _errors);
+                content.CloseComponent();
 
-                __builder3.CloseElement();
+                content.CloseElement();
             }));
-            __builder2.CloseComponent();
+            dialog.CloseComponent();
 
-            __builder2.AddMarkupContent(114, "\r\n    ");
-            __builder2.OpenComponent<DialogButtons>(115);
-            __builder2.AddAttribute(116, "ChildContent", (RenderFragment)(__builder3 =>
+            dialog.AddMarkupContent(114, "\r\n    ");
+            dialog.OpenComponent<DialogButtons>(115);
+            dialog.AddAttribute(116, "ChildContent", (RenderFragment)(buttons =>
             {
                 if (!_isNew)
                 {
-                    __builder3.OpenComponent<DialogButton>(117);
-                    __builder3.AddComponentParameter(118, "Content", "Löschen");
-                    __builder3.AddComponentParameter(119, "CssClass", "e-flat");
-                    __builder3.AddComponentParameter(120, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => DeleteAsync(_edit)));
-                    __builder3.CloseComponent();
+                    buttons.OpenComponent<DialogButton>(117);
+                    buttons.AddComponentParameter(118, "Content", "Löschen");
+                    buttons.AddComponentParameter(119, "CssClass", "e-flat");
+                    buttons.AddComponentParameter(120, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteAsync(_edit)));
+                    buttons.CloseComponent();
                 }
 
-                __builder3.OpenComponent<DialogButton>(121);
-                __builder3.AddComponentParameter(122, "Content", "Abbrechen");
-                __builder3.AddComponentParameter(123, "CssClass", "e-outline");
-                __builder3.AddComponentParameter(124, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => _dialogVisible = false));
-                __builder3.CloseComponent();
+                buttons.OpenComponent<DialogButton>(121);
+                buttons.AddComponentParameter(122, "Content", "Abbrechen");
+                buttons.AddComponentParameter(123, "CssClass", "e-outline");
+                buttons.AddComponentParameter(124, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _dialogVisible = false));
+                buttons.CloseComponent();
 
-                __builder3.AddMarkupContent(125, "\r\n        ");
-                __builder3.OpenComponent<DialogButton>(126);
-                __builder3.AddComponentParameter(127, "Content", "Speichern");
-                __builder3.AddComponentParameter(128, "IsPrimary", true);
-                __builder3.AddComponentParameter(129, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, SaveAsync));
-                __builder3.CloseComponent();
+                buttons.AddMarkupContent(125, "\r\n        ");
+                buttons.OpenComponent<DialogButton>(126);
+                buttons.AddComponentParameter(127, "Content", "Speichern");
+                buttons.AddComponentParameter(128, "IsPrimary", true);
+                buttons.AddComponentParameter(129, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveAsync));
+                buttons.CloseComponent();
             }));
-            __builder2.CloseComponent();
+            dialog.CloseComponent();
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
 
-        __builder.AddMarkupContent(130, "\r\n\r\n");
-        __builder.OpenComponent<ConfirmDialog>(131);
-        __builder.AddComponentReferenceCapture(132, __value => _confirm = (ConfirmDialog)__value);
-        __builder.CloseComponent();
+        builder.AddMarkupContent(130, "\r\n\r\n");
+        builder.OpenComponent<ConfirmDialog>(131);
+        builder.AddComponentReferenceCapture(132, value => _confirm = (ConfirmDialog)value);
+        builder.CloseComponent();
     }
 }
