@@ -324,7 +324,7 @@ public class MeterSettings : ComponentBase
                 content.AddMarkupContent(119, "<label>Anfangsstand Bezug</label>\n");
                 content.OpenComponent<SfNumericTextBox<decimal>>(120);
                 content.AddComponentParameter(121, "Format", "N2");
-                content.AddComponentParameter(122, "Decimals", (int?)2);
+                content.AddComponentParameter(122, "Decimals", 2);
                 content.AddComponentParameter(123, "Min", 0m);
                 content.AddComponentParameter(124, "ShowSpinButton", false);
                 content.AddComponentParameter(125, "Value", _edit.InitialGridImport);
@@ -338,7 +338,7 @@ public class MeterSettings : ComponentBase
                 content.AddMarkupContent(131, "<label>Anfangsstand Einspeisung</label>\n");
                 content.OpenComponent<SfNumericTextBox<decimal>>(132);
                 content.AddComponentParameter(133, "Format", "N2");
-                content.AddComponentParameter(134, "Decimals", (int?)2);
+                content.AddComponentParameter(134, "Decimals", 2);
                 content.AddComponentParameter(135, "Min", 0m);
                 content.AddComponentParameter(136, "ShowSpinButton", false);
                 content.AddComponentParameter(137, "Value", _edit.InitialGridExport);
@@ -356,8 +356,8 @@ public class MeterSettings : ComponentBase
                     content.AddMarkupContent(144, "<label>Ausbaustand Bezug</label>\n");
                     content.OpenComponent<SfNumericTextBox<decimal?>>(145);
                     content.AddComponentParameter(146, "Format", "N2");
-                    content.AddComponentParameter(147, "Decimals", (int?)2);
-                    content.AddComponentParameter(148, "Min", (decimal?)0m);
+                    content.AddComponentParameter(147, "Decimals", 2);
+                    content.AddComponentParameter(148, "Min", 0m);
                     content.AddComponentParameter(149, "ShowSpinButton", false);
                     content.AddComponentParameter(150, "Placeholder", "letzte Ablesung");
                     content.AddComponentParameter(151, "Value", _edit.FinalGridImport);
@@ -371,8 +371,8 @@ public class MeterSettings : ComponentBase
                     content.AddMarkupContent(157, "<label>Ausbaustand Einspeisung</label>\n");
                     content.OpenComponent<SfNumericTextBox<decimal?>>(158);
                     content.AddComponentParameter(159, "Format", "N2");
-                    content.AddComponentParameter(160, "Decimals", (int?)2);
-                    content.AddComponentParameter(161, "Min", (decimal?)0m);
+                    content.AddComponentParameter(160, "Decimals", 2);
+                    content.AddComponentParameter(161, "Min", 0m);
                     content.AddComponentParameter(162, "ShowSpinButton", false);
                     content.AddComponentParameter(163, "Placeholder", "letzte Ablesung");
                     content.AddComponentParameter(164, "Value", _edit.FinalGridExport);
@@ -472,8 +472,8 @@ public class MeterSettings : ComponentBase
                     content.AddMarkupContent(229, "<label>Ausbaustand Bezug (1.8.0)</label>\n");
                     content.OpenComponent<SfNumericTextBox<decimal?>>(230);
                     content.AddComponentParameter(231, "Format", "N2");
-                    content.AddComponentParameter(232, "Decimals", (int?)2);
-                    content.AddComponentParameter(233, "Min", (decimal?)0m);
+                    content.AddComponentParameter(232, "Decimals", 2);
+                    content.AddComponentParameter(233, "Min", 0m);
                     content.AddComponentParameter(234, "ShowSpinButton", false);
                     content.AddComponentParameter(235, "Value", _change.OldFinalImport);
                     content.AddComponentParameter(236, "ValueChanged", EventCallback.Factory.Create<decimal?>(this, value => _change.OldFinalImport = value));
@@ -486,8 +486,8 @@ public class MeterSettings : ComponentBase
                     content.AddMarkupContent(241, "<label>Ausbaustand Einspeisung (2.8.0)</label>\n");
                     content.OpenComponent<SfNumericTextBox<decimal?>>(242);
                     content.AddComponentParameter(243, "Format", "N2");
-                    content.AddComponentParameter(244, "Decimals", (int?)2);
-                    content.AddComponentParameter(245, "Min", (decimal?)0m);
+                    content.AddComponentParameter(244, "Decimals", 2);
+                    content.AddComponentParameter(245, "Min", 0m);
                     content.AddComponentParameter(246, "ShowSpinButton", false);
                     content.AddComponentParameter(247, "Value", _change.OldFinalExport);
                     content.AddComponentParameter(248, "ValueChanged", EventCallback.Factory.Create<decimal?>(this, value => _change.OldFinalExport = value));
@@ -533,7 +533,7 @@ public class MeterSettings : ComponentBase
                     content.AddMarkupContent(276, "<label>Anfangsstand Bezug</label>\n");
                     content.OpenComponent<SfNumericTextBox<decimal>>(277);
                     content.AddComponentParameter(278, "Format", "N2");
-                    content.AddComponentParameter(279, "Decimals", (int?)2);
+                    content.AddComponentParameter(279, "Decimals", 2);
                     content.AddComponentParameter(280, "Min", 0m);
                     content.AddComponentParameter(281, "ShowSpinButton", false);
                     content.AddComponentParameter(282, "Value", _change.NewInitialImport);
@@ -547,7 +547,7 @@ public class MeterSettings : ComponentBase
                     content.AddMarkupContent(288, "<label>Anfangsstand Einspeisung</label>\n");
                     content.OpenComponent<SfNumericTextBox<decimal>>(289);
                     content.AddComponentParameter(290, "Format", "N2");
-                    content.AddComponentParameter(291, "Decimals", (int?)2);
+                    content.AddComponentParameter(291, "Decimals", 2);
                     content.AddComponentParameter(292, "Min", 0m);
                     content.AddComponentParameter(293, "ShowSpinButton", false);
                     content.AddComponentParameter(294, "Value", _change.NewInitialExport);

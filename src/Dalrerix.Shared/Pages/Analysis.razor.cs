@@ -443,8 +443,8 @@ public class Analysis : ComponentBase
             chart.AddMarkupContent(259, "\n                    ");
             chart.OpenComponent<ChartPrimaryYAxis>(260);
             chart.AddComponentParameter(261, "LabelFormat", "{value} %");
-            chart.AddComponentParameter(262, "Minimum", (object)0);
-            chart.AddComponentParameter(263, "Maximum", (object)100);
+            chart.AddComponentParameter(262, "Minimum", 0);
+            chart.AddComponentParameter(263, "Maximum", 100);
             chart.AddComponentParameter(264, "Interval", 25d);
             chart.AddAttribute(265, "ChildContent", (RenderFragment)(axis =>
             {
@@ -689,7 +689,7 @@ public class Analysis : ComponentBase
             chart.AddMarkupContent(428, "\n                    ");
             chart.OpenComponent<ChartPrimaryYAxis>(429);
             chart.AddComponentParameter(430, "LabelFormat", "N2");
-            chart.AddComponentParameter(431, "Minimum", (object)0);
+            chart.AddComponentParameter(431, "Minimum", 0);
             chart.AddAttribute(432, "ChildContent", (RenderFragment)(axis =>
             {
                 axis.OpenComponent<ChartAxisMajorGridLines>(433);

@@ -25,7 +25,7 @@ public partial class Readings : ComponentBase
     private async Task LoadAsync()
     {
         var calc = await Calculation.CalculateAsync();
-        _periods = ((IEnumerable<PeriodResult>)calc.Periods).Reverse().ToList();
+        _periods = calc.Periods.Reverse().ToList();
         _warnings = calc.Warnings;
     }
 
