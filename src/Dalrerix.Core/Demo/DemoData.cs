@@ -2,6 +2,7 @@ using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Dalrerix.Core.Data;
 using Dalrerix.Core.Models;
+using Dalrerix.Core.Services;
 
 namespace Dalrerix.Core.Demo;
 
@@ -28,7 +29,7 @@ public static class DemoData
         var installation = new DateTime(start.Year, start.Month, 20);
         var readings = new List<Reading>();
 
-        readings.Add(new Reading { Date = installation, GridImport = 0m, GridExport = 0m, Production = 0m, Notes = "Inbetriebnahme" });
+        readings.Add(new Reading { Date = installation, GridImport = 0m, GridExport = 0m, Production = 0m, Notes = SetupService.StartReadingNote });
         double production = 0, grid = 0, feed = 0;
         foreach (var date in EachDay(installation.AddDays(1), current))
         {

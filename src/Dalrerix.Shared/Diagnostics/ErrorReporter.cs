@@ -184,7 +184,7 @@ public sealed class ErrorReporter
         }
 
         ClientLogEntry[] batch;
-        lock (gate) batch = [.. queue.Take(20)];
+        lock (gate) batch = [.. queue.Take(ClientLogRules.MaxEntriesPerRequest)];
         if (batch.Length == 0) return true;
 
         ClientDescription device = client.Value;

@@ -116,7 +116,7 @@ public partial class Setup
                    $"({Format.Kwh(current.Production, 0)} Produktion)";
         }
 
-        if (current is not null && current.Notes == "Inbetriebnahme")
+        if (current is not null && current.Notes == SetupService.StartReadingNote)
             return $"Startwerte am {Format.Day(current.Date)}, aktuelle Stände später";
 
         if (current is not null)

@@ -18,8 +18,8 @@ public sealed record AppEnvironment(AppVersionInfo Version, AppPlatform Platform
 
     public string? DownloadKey => Platform switch
     {
-        AppPlatform.Android => "android",
-        AppPlatform.Windows => "windows",
+        AppPlatform.Android => AppPlatforms.Android,
+        AppPlatform.Windows => AppPlatforms.Windows,
         _                   => null
     };
 }

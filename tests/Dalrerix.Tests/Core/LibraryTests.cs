@@ -81,7 +81,7 @@ public class LibraryTests
         var client = new ClientInfo("android", "1.0", null, null, null, "i", "s");
         Assert.False(ClientLogRules.IsAcceptable(null));
         Assert.False(ClientLogRules.IsAcceptable(new(client, [])));
-        Assert.False(ClientLogRules.IsAcceptable(new(client, Enumerable.Repeat(Entry("x"), 21).ToList())));
+        Assert.False(ClientLogRules.IsAcceptable(new(client, Enumerable.Repeat(Entry("x"), ClientLogRules.MaxEntriesPerRequest + 1).ToList())));
         Assert.True(ClientLogRules.IsAcceptable(new(client, [Entry("x")])));
         Assert.Equal(["Android", "iOS", "Other", "Other"], new[] { " android ", "IOS", "Linux", null }.Select(ClientLogRules.Platform));
 
