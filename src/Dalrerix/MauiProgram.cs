@@ -130,7 +130,7 @@ public static class MauiProgram
 
     /// <summary>The value of an assembly metadata entry, or null when there is none.</summary>
     private static string? Metadata(string key) =>
-        typeof(MauiProgram).Assembly.GetCustomAttributes<System.Reflection.AssemblyMetadataAttribute>()
+        typeof(MauiProgram).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
             .FirstOrDefault(a => a.Key == key)?.Value is { Length: > 0 } value ? value : null;
 
     /// <summary>Who is reporting, as the diagnostics server expects to see it.</summary>

@@ -24,7 +24,7 @@ namespace Dalrerix.Core.Accounts
 
         /// <summary>What to show in the UI: the name if known, otherwise the email, otherwise a placeholder.</summary>
         public string DisplayName => string.IsNullOrWhiteSpace(Name)
-            ? (Email ?? "Benutzer")!
+            ? Email ?? "Benutzer"
             : Name;
 
         /// <summary>

@@ -7,9 +7,9 @@ public sealed record PvRecords(
     MonthSummary? BestSelfConsumptionRateMonth,
     PeriodResult? BestProductionPerDay,
     YearSummary? BestYear
-) { }
+);
 
-public sealed record MonthComparison(MonthSummary Current, MonthSummary? PreviousYear) { }
+public sealed record MonthComparison(MonthSummary Current, MonthSummary? PreviousYear);
 
 public sealed record YearToDateComparison(
     int Year,

@@ -92,7 +92,7 @@ namespace Dalrerix.Core.Diagnostics
             if (string.IsNullOrWhiteSpace(value)) return null;
 
             value = value.TrimEnd();
-            StringBuilder builder = new(System.Math.Min(value.Length, maxLength + 1));
+            StringBuilder builder = new(Math.Min(value.Length, maxLength + 1));
             for (int i = 0; i < value.Length && builder.Length <= maxLength; i++)
             {
                 char c = value[i];

@@ -66,7 +66,6 @@ public static class CsvExporter
         preamble.CopyTo(buffer, offset);
         offset += preamble.Length;
         content.CopyTo(buffer, offset);
-        offset += content.Length;
         return buffer;
     }
 

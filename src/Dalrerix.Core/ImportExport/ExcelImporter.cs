@@ -327,7 +327,7 @@ public static partial class ExcelImporter
             double number = value.GetNumber();
             if (number > 1 && number < 2958466)
             {
-                return DateTime.FromOADate(value.GetNumber());
+                return DateTime.FromOADate(number);
             }
         }
         if (value.IsText && DateTime.TryParse(value.GetText(), German, DateTimeStyles.None, out DateTime parsed))

@@ -49,7 +49,8 @@ public sealed class MeterService
             MeterNumber = Normalize(meterNumber),
             InstalledDate = earliest ?? _clock.GetLocalNow().Date,
         });
-        await db.SaveChangesAsync();        return SaveResult.Ok;
+        await db.SaveChangesAsync();
+        return SaveResult.Ok;
     }
 
     /// <summary>
@@ -124,7 +125,8 @@ public sealed class MeterService
             InitialGridImport = change.NewInitialGridImport,
             InitialGridExport = change.NewInitialGridExport,
         });
-        await db.SaveChangesAsync();        return SaveResult.Ok;
+        await db.SaveChangesAsync();
+        return SaveResult.Ok;
     }
 
     /// <summary>Aktualisiert einen Zähler (Stammdaten und Ständewerte), z. B. um einen erfassten Wechsel zu korrigieren.</summary>
@@ -148,7 +150,8 @@ public sealed class MeterService
         entity.InitialGridExport = meter.InitialGridExport;
         entity.FinalGridImport = meter.FinalGridImport;
         entity.FinalGridExport = meter.FinalGridExport;
-        await db.SaveChangesAsync();        return SaveResult.Ok;
+        await db.SaveChangesAsync();
+        return SaveResult.Ok;
     }
 
     /// <summary>Macht den zuletzt erfassten Zählerwechsel rückgängig (solange noch kein neuer Zähler Ablesungen hat).</summary>
@@ -170,9 +173,12 @@ public sealed class MeterService
         Meter previous = meters[^2];
         previous.FinalGridImport = null;
         previous.FinalGridExport = null;
-        db.Meters.Remove(latest);        await db.SaveChangesAsync();
+        db.Meters.Remove(latest);
+        await db.SaveChangesAsync();
         return SaveResult.Ok;
-    }    private static string? Normalize(string? value) => string.IsNullOrWhiteSpace(value) ? null : value.Trim();
+    }
+
+    private static string? Normalize(string? value) => string.IsNullOrWhiteSpace(value) ? null : value.Trim();
 
     private static string Format(DateTime date) => date.ToString("dd.MM.yyyy", German);
 }

@@ -58,7 +58,8 @@ public sealed class ReadingService
         {
             earliest.InstalledDate = reading.Date;
             db.Meters.Update(earliest);
-        }        await db.SaveChangesAsync();
+        }
+        await db.SaveChangesAsync();
         return SaveResult.Ok;
     }
 

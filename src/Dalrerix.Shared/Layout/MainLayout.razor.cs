@@ -73,7 +73,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
     private string CurrentPage() =>
         "/" + Nav.ToBaseRelativePath(Nav.Uri).Split('?', '#')[0];
 
-    private void OnLocationChanged(object? sender, Microsoft.AspNetCore.Components.Routing.LocationChangedEventArgs e)
+    private void OnLocationChanged(object? sender, LocationChangedEventArgs e)
     {
         if (_errors is not null) _errors.Page = CurrentPage();
     }
