@@ -18,7 +18,7 @@ using Microsoft.Maui.Storage;
 
 namespace Dalrerix.Tests.Maui;
 
-/// <summary>The app's start (J1) and the stand-in host, with the user's folders in a temporary HOME.</summary>
+/// <summary>The app's start and the stand-in host, with the user's folders in a temporary HOME.</summary>
 public sealed class MauiAppTests : IDisposable
 {
     private readonly string home = Directory.CreateTempSubdirectory("dalrerix-home").FullName;

@@ -11,7 +11,7 @@ using App = Bunit.IRenderedComponent<Dalrerix.Shared.Routes>;
 
 namespace Dalrerix.Tests.Shared;
 
-/// <summary>Ein Test je Bildschirm (J2–J11, J15): die App ab <see cref="Routes"/>, bedient wie von Hand.</summary>
+/// <summary>Ein Test je Bildschirm: die App ab <see cref="Routes"/>, bedient wie von Hand.</summary>
 public class ScreenTests : SharedApp
 {
     private static readonly string Today = Format.Day(DateTime.Today);
@@ -35,7 +35,7 @@ public class ScreenTests : SharedApp
     private static void Sees(App app, string text) => app.WaitForAssertion(() => Assert.Contains(text, app.Markup));
 
     [Fact]
-    public async Task J2_OverviewWelcomesFirstThenSumsUpTheData()
+    public async Task OverviewWelcomesFirstThenSumsUpTheData()
     {
         await StartAsync();
         var app = Open("/");
@@ -66,7 +66,7 @@ public class ScreenTests : SharedApp
     }
 
     [Fact]
-    public async Task J3_SetupWizardWritesEverythingAtTheEnd()
+    public async Task SetupWizardWritesEverythingAtTheEnd()
     {
         await StartAsync();
         var app = Open("/setup");
@@ -96,7 +96,7 @@ public class ScreenTests : SharedApp
     }
 
     [Fact]
-    public async Task J4_ReadingsListsAndDeletesAfterConfirming()
+    public async Task ReadingsListsAndDeletesAfterConfirming()
     {
         await StartAsync(demo: true);
         var count = (await Get<ReadingService>().GetAllAsync()).Count;
@@ -114,7 +114,7 @@ public class ScreenTests : SharedApp
     }
 
     [Fact]
-    public async Task J5_ReadingFormRejectsWithGermanMessagesAndSavesAGoodOne()
+    public async Task ReadingFormRejectsWithGermanMessagesAndSavesAGoodOne()
     {
         await StartAsync(demo: true);
         var last = (await Get<ReadingService>().GetAllAsync())[^1];
@@ -138,7 +138,7 @@ public class ScreenTests : SharedApp
     }
 
     [Fact]
-    public async Task J6_AnalysisShowsTwelveMonthsOrAll()
+    public async Task AnalysisShowsTwelveMonthsOrAll()
     {
         await StartAsync(demo: true);
         var data = await Get<CalculationService>().GetDashboardAsync();
@@ -154,7 +154,7 @@ public class ScreenTests : SharedApp
     }
 
     [Fact]
-    public async Task J7_InvestmentAddedInTheDialogIsListedAndCounted()
+    public async Task InvestmentAddedInTheDialogIsListedAndCounted()
     {
         await StartAsync();
         var app = Open("/investments");
@@ -174,7 +174,7 @@ public class ScreenTests : SharedApp
     }
 
     [Fact]
-    public async Task J8_TariffsAreAddedAndDeleted()
+    public async Task TariffsAreAddedAndDeleted()
     {
         await StartAsync();
         var app = Open("/settings");
@@ -203,7 +203,7 @@ public class ScreenTests : SharedApp
     }
 
     [Fact]
-    public async Task J9_MeterChangeWizardAddsTheSecondMeterAndUndoRemovesIt()
+    public async Task MeterChangeWizardAddsTheSecondMeterAndUndoRemovesIt()
     {
         await StartAsync(demo: true);
         var app = Open("/settings?tab=zaehler");
@@ -232,7 +232,7 @@ public class ScreenTests : SharedApp
     }
 
     [Fact]
-    public async Task J10_BackupIsSavedAndAPickedBackupReplacesTheData()
+    public async Task BackupIsSavedAndAPickedBackupReplacesTheData()
     {
         await StartAsync(demo: true);
         var app = Open("/settings?tab=daten");
@@ -258,7 +258,7 @@ public class ScreenTests : SharedApp
     }
 
     [Fact]
-    public async Task J11_ChoosingDarkStoresItOnTheDevice()
+    public async Task ChoosingDarkStoresItOnTheDevice()
     {
         await StartAsync();
         var app = Open("/settings?tab=darstellung");
@@ -272,7 +272,7 @@ public class ScreenTests : SharedApp
     [Theory]
     [InlineData("/gibt-es-nicht")]
     [InlineData("/not-found")]
-    public async Task J15_UnknownAddressesShowTheNotFoundPageInTheLayout(string url)
+    public async Task UnknownAddressesShowTheNotFoundPageInTheLayout(string url)
     {
         await StartAsync();
         var app = Open(url);
