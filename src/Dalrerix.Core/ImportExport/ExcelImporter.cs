@@ -34,9 +34,9 @@ public static partial class ExcelImporter
         }
         using (workbook)
         {
-            if (workbook.TryGetWorksheet("Ablesungen", out _) && workbook.TryGetWorksheet("Tarife", out _))
+            if (workbook.TryGetWorksheet(ExcelExporter.ReadingsSheet, out _) && workbook.TryGetWorksheet(ExcelExporter.TariffsSheet, out _))
             {
-                return ReadBackup(workbook, workbook.TryGetWorksheet("Kennzahlen", out _) ? TemplateFormat : BackupFormat);
+                return ReadBackup(workbook, workbook.TryGetWorksheet(ExcelTemplate.SummarySheet, out _) ? TemplateFormat : BackupFormat);
             }
             return ReadLegacy(workbook, today);
         }
@@ -214,11 +214,11 @@ public static partial class ExcelImporter
     private static ImportData ReadBackup(XLWorkbook workbook, string format)
     {
         var data = new ImportData { Format = format };
-        foreach (IXLRow row in DataRows(workbook.Worksheet("Ablesungen")))
+        foreach (IXLRow row in DataRows(workbook.Worksheet(ExcelExporter.ReadingsSheet)))
         {
             data.Readings.Add(new Reading
             {
-                Date = RequireDate(row.Cell(1), "Ablesungen"),
+                Date = RequireDate(row.Cell(1), ExcelExporter.ReadingsSheet),
                 GridImport = GetDecimal(row.Cell(2)),
                 GridExport = GetDecimal(row.Cell(3)) ?? 0m,
                 Production = GetDecimal(row.Cell(4)) ?? 0m,
@@ -226,7 +226,7 @@ public static partial class ExcelImporter
                 Notes = NullIfEmpty(row.Cell(6).GetString()),
             });
         }
-        if (workbook.TryGetWorksheet("Zähler", out var meters))
+        if (workbook.TryGetWorksheet(ExcelExporter.MetersSheet, out var meters))
         {
             foreach (IXLRow row in DataRows(meters))
             {
@@ -234,7 +234,7 @@ public static partial class ExcelImporter
                 {
                     Name = row.Cell(1).GetString(),
                     MeterNumber = NullIfEmpty(row.Cell(2).GetString()),
-                    InstalledDate = RequireDate(row.Cell(3), "Zähler"),
+                    InstalledDate = RequireDate(row.Cell(3), ExcelExporter.MetersSheet),
                     InitialGridImport = GetDecimal(row.Cell(4)) ?? 0m,
                     InitialGridExport = GetDecimal(row.Cell(5)) ?? 0m,
                     FinalGridImport = GetDecimal(row.Cell(6)),
@@ -242,18 +242,18 @@ public static partial class ExcelImporter
                 });
             }
         }
-        foreach (IXLRow row in DataRows(workbook.Worksheet("Tarife")))
+        foreach (IXLRow row in DataRows(workbook.Worksheet(ExcelExporter.TariffsSheet)))
         {
             data.Tariffs.Add(new Tariff
             {
-                ValidFrom = RequireDate(row.Cell(1), "Tarife"),
+                ValidFrom = RequireDate(row.Cell(1), ExcelExporter.TariffsSheet),
                 ElectricityPrice = GetDecimal(row.Cell(2)) ?? 0m,
                 FeedInTariff = GetDecimal(row.Cell(3)) ?? 0m,
                 ProviderName = NullIfEmpty(row.Cell(4).GetString()),
                 Notes = NullIfEmpty(row.Cell(5).GetString()),
             });
         }
-        if (workbook.TryGetWorksheet("Investitionen", out var investments))
+        if (workbook.TryGetWorksheet(ExcelExporter.InvestmentsSheet, out var investments))
         {
             foreach (IXLRow row in DataRows(investments))
             {
@@ -262,7 +262,7 @@ public static partial class ExcelImporter
                 {
                     Name = row.Cell(1).GetString(),
                     Amount = GetDecimal(row.Cell(2)) ?? 0m,
-                    Date = RequireDate(row.Cell(3), "Investitionen"),
+                    Date = RequireDate(row.Cell(3), ExcelExporter.InvestmentsSheet),
                     Category = category,
                     Notes = NullIfEmpty(row.Cell(5).GetString()),
                 });

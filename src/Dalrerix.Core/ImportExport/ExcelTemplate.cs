@@ -49,13 +49,13 @@ public static class ExcelTemplate
         using var workbook = new XLWorkbook();
 
         WriteSummary(workbook.AddWorksheet(SummarySheet));
-        WriteReadings(workbook.AddWorksheet("Ablesungen"),
+        WriteReadings(workbook.AddWorksheet(ExcelExporter.ReadingsSheet),
             data.Readings.OrderBy(r => r.Date).ToList());
-        WriteTariffs(workbook.AddWorksheet("Tarife"),
+        WriteTariffs(workbook.AddWorksheet(ExcelExporter.TariffsSheet),
             data.Tariffs.OrderBy(t => t.ValidFrom).ToList());
-        WriteMeters(workbook.AddWorksheet("Zähler"),
+        WriteMeters(workbook.AddWorksheet(ExcelExporter.MetersSheet),
             data.Meters.OrderBy(m => m.InstalledDate).ToList());
-        WriteInvestments(workbook.AddWorksheet("Investitionen"),
+        WriteInvestments(workbook.AddWorksheet(ExcelExporter.InvestmentsSheet),
             data.Investments.OrderBy(i => i.Date).ToList());
 
         workbook.FullCalculationOnLoad = true;
@@ -466,8 +466,8 @@ public static class ExcelTemplate
     private static readonly XLColor HelperFill = XLColor.FromHtml("#F7FAF9");
     private static readonly XLColor MutedText = XLColor.FromHtml("#6A7879");
 
-    private static readonly string Readings = Sheet("Ablesungen");
-    private static readonly string Meters = Sheet("Zähler");
-    private static readonly string Tariffs = Sheet("Tarife");
-    private static readonly string Investments = Sheet("Investitionen");
+    private static readonly string Readings = Sheet(ExcelExporter.ReadingsSheet);
+    private static readonly string Meters = Sheet(ExcelExporter.MetersSheet);
+    private static readonly string Tariffs = Sheet(ExcelExporter.TariffsSheet);
+    private static readonly string Investments = Sheet(ExcelExporter.InvestmentsSheet);
 }
