@@ -44,7 +44,7 @@ public class Analysis : ComponentBase
         DateTime from = range == Range.Year && _data!.Months.Count > 0
             ? _data.Months[^1].Start.AddMonths(-11) : DateTime.MinValue;
         _months = _data!.Months.Where(m => m.Start >= from).ToList();
-        _periods = _data!.Periods.Where(p => p.Date >= from).ToList();
+        _periods = _data.Periods.Where(p => p.Date >= from).ToList();
     }
 
     private List<CategoryPoint> MonthSeries(Func<PeriodTotals, decimal?> value) =>
